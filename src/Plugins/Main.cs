@@ -115,6 +115,8 @@ namespace Plugins
                 _ctr = new COUNTER();
             }
 
+            UpdateFence(frame);
+
             // Only one counting thread runs at a time. Frames arriving while it is busy are drawn
             // on but not counted.
             if (_processor == null || !_processor.IsAlive)
@@ -372,18 +374,6 @@ namespace Plugins
             {
 
                 penGray.DashStyle = DashStyle.Dash;
-                // _fence is "x1,y1,x2,y2" in percent of the frame and needs four numbers.
-                // "5,5,50,50" on a 704x576 frame gives (35,28)-(352,288).
-                string[] F1 = _fence.Split(',');
-                // scales UI coords (%) to image coords (360, 288)
-                double wRatio = frame.Width / 100.0;
-                double hRatio = frame.Height / 100.0;
-
-                // line
-                fence.p1 = new Point((int)(wRatio * Convert.ToDouble(F1[0])), (int)(hRatio * Convert.ToDouble(F1[1])));
-                // fence keeps these pixel coordinates for Count, so the line sent to the library
-                // is only updated while Draw runs with overlay on.
-                fence.p2 = new Point((int)(wRatio * Convert.ToDouble(F1[2])), (int)(hRatio * Convert.ToDouble(F1[3])));
 
                 gr.DrawLine(penGray, fence.p1, fence.p2);
 
@@ -463,6 +453,24 @@ namespace Plugins
             gr.Dispose();
         }
 
+        // fence keeps the pixel coordinates of _fence for Count and Draw, whether or not the
+        // overlay is drawn.
+        private void UpdateFence(Bitmap frame)
+        {
+            if (String.IsNullOrEmpty(_fence) || _fence == "no fence") return;
+
+            // _fence is "x1,y1,x2,y2" in percent of the frame and needs four numbers.
+            // "5,5,50,50" on a 704x576 frame gives (35,28)-(352,288).
+            string[] F1 = _fence.Split(',');
+            // scales UI coords (%) to image coords (360, 288)
+            double wRatio = frame.Width / 100.0;
+            double hRatio = frame.Height / 100.0;
+
+            // line
+            fence.p1 = new Point((int)(wRatio * Convert.ToDouble(F1[0])), (int)(hRatio * Convert.ToDouble(F1[1])));
+            fence.p2 = new Point((int)(wRatio * Convert.ToDouble(F1[2])), (int)(hRatio * Convert.ToDouble(F1[3])));
+        }
+
         public void Count(object frame)
         {
             _lastFrame = (Bitmap)frame;
@@ -515,7 +523,7 @@ namespace Plugins
 
                     if (_da != null)
                     {
-                        // The form receives the copy already flipped by the wrapper.
+                        // The form receives the copy upright, the wrapper having undone its flip.
                         _da.UpdateFrame((Bitmap)frame);
 
 

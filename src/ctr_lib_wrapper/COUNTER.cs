@@ -138,8 +138,8 @@ namespace ctr_lib_wrapper
             
             bool ret = true;
 
-            // Rotate180FlipX is a vertical flip done in place, so the caller's bitmap stays
-            // flipped after this returns.
+            // Rotate180FlipX is a vertical flip done in place for the library, undone after the
+            // call so the caller's bitmap is upright again.
             img.RotateFlip(RotateFlipType.Rotate180FlipX);
             // The buffer goes to the library as int* in the bitmap's own pixel format. It stays
             // locked only for the native call.
@@ -152,6 +152,7 @@ namespace ctr_lib_wrapper
             }
             
             img.UnlockBits(bmData);
+            img.RotateFlip(RotateFlipType.Rotate180FlipX);
       
 
             return ret;
