@@ -50,7 +50,7 @@ namespace Example
                 }
                 Thread.Sleep(pause);
                 // The dialog opens once the first frame has reached its preview.
-                if (configure && i == 0) configure = Configure(type, plugin);
+                if (configure && i == 0) { Configure(type, plugin); configure = false; }
             }
             if (configure) Configure(type, plugin);
 
@@ -58,10 +58,9 @@ namespace Example
             return 0;
         }
 
-        static bool Configure(Type type, object plugin)
+        static void Configure(Type type, object plugin)
         {
             Console.WriteLine((string)type.GetMethod("Configure").Invoke(plugin, null));
-            return false;
         }
     }
 }
