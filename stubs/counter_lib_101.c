@@ -46,7 +46,7 @@ int CTR_Init(void)
             sessions[i].used = 1;
             return i + 1;
         }
-    return -1;
+    return 0;   /* 0: no session could be opened */
 }
 
 int CTR_Close(int id)

@@ -44,6 +44,17 @@ namespace PeopleCounter.Tests
         }
 
         [Fact]
+        public void FreshDialogWithNoListenerLoadsAndTakesChanges()
+        {
+            using (var dialog = new ctr_ui.ConfigureCounter())
+            {
+                dialog.Show();
+                Scene.Find<NumericUpDown>(dialog, "numMaxPeople").Value = 3;
+                Assert.Equal(3, dialog.MaxPeople);
+            }
+        }
+
+        [Fact]
         public void AlertTabSettingsAreStoredInTheConfiguration()
         {
             var main = new Main { Configuration = "" };

@@ -102,6 +102,17 @@ namespace PeopleCounter.Tests
         }
 
         [Fact]
+        public void SessionTheLibraryRefusesIsNeitherUsedNorClosed()
+        {
+            // The library opens 16 sessions at most and answers 0 when it can open no more.
+            COUNTER[] counters = Enumerable.Range(0, 17).Select(i => new COUNTER()).ToArray();
+            bool[] opened = counters.Select(counter => counter.CTRInited).ToArray();
+            bool[] closed = counters.Select(counter => counter.close_ctr()).ToArray();
+            Assert.False(opened.Last());
+            Assert.True(closed.Last());
+        }
+
+        [Fact]
         public void FrameHandedOnAfterCountingIsUpright()
         {
             var counter = new COUNTER();

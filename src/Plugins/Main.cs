@@ -247,10 +247,14 @@ namespace Plugins
             // The background box is sized to the measured text, so it grows with the message
             // length.
             gr.FillRectangle(brush, new Rectangle(P1, str.ToSize()));
+            brush.Dispose();
             brush = new SolidBrush(Color.WhiteSmoke);
 
 
             gr.DrawString(message, font, brush, P1);
+            brush.Dispose();
+            rectPen.Dispose();
+            font.Dispose();
             gr.Dispose();
         } 
 
@@ -311,6 +315,12 @@ namespace Plugins
             if (_da.GetDelay() > 0)
             {
                 MessageOsd(frame, "Wait: " + _da.GetDelay() + "s", 0.05f, 0.1f, 0.03f, redTransparent, Color.Red);
+                fontq.Dispose();
+                brush.Dispose();
+                penGray.Dispose();
+                RedPenFill.Dispose();
+                BluePenFill.Dispose();
+                penWhite.Dispose();
                 gr.Dispose();
                 return;
             }
@@ -450,6 +460,12 @@ namespace Plugins
 
 
 
+            fontq.Dispose();
+            brush.Dispose();
+            penGray.Dispose();
+            RedPenFill.Dispose();
+            BluePenFill.Dispose();
+            penWhite.Dispose();
             gr.Dispose();
         }
 
@@ -507,9 +523,10 @@ namespace Plugins
                     }
 
                     // _reset is consumed here: the library sees 1 for exactly one frame, after an
-                    // alert or a configured reset.
+                    // alert or a configured reset. It is cleared only when read as set, so a flag
+                    // set after the read waits for the next frame.
                     ctrOptions.reset = Convert.ToInt32(_reset);
-                    _reset = false;
+                    if (ctrOptions.reset == 1) _reset = false;
 
                     ctrOptions.maxPeople = _maxPeople;
                     ctrOptions.peopleMaxHeight = _peopleMaxHeight;

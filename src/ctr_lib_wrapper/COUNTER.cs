@@ -83,9 +83,9 @@ namespace ctr_lib_wrapper
         {
             m_iNumSession = CTR_Init();    // nota: CTR_init return 0 if init is not right.... hum     
             
-            // Only -1 is treated as failure. In that case CTRInited stays false and
+            // 0 (and the initial -1) are failure. In that case CTRInited stays false and
             // ExtractNumberPeople returns false for every frame.
-            if (m_iNumSession != -1)
+            if (m_iNumSession > 0)
             {
                 string mac = license.License.GetMacAddress();
                 // Colons are stripped from the stored key before it goes to the library with the
@@ -101,9 +101,9 @@ namespace ctr_lib_wrapper
         // wrapper equivqlent to CTR_close
         public bool close_ctr()
         {
-            // -1 means no session was opened, so there is nothing to close and success is
+            // 0 or -1 means no session was opened, so there is nothing to close and success is
             // reported.
-            if (m_iNumSession == -1) return true;  // not defined to need to close it 
+            if (m_iNumSession <= 0) return true;  // not defined to need to close it 
 
             bool res = CTR_Close(m_iNumSession);
 

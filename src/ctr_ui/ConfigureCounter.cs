@@ -56,12 +56,12 @@ namespace ctr_ui
         public bool Reset;
 
         // max people
-        public int MaxPeople;
+        public int MaxPeople = 1;
 
         //people max height
         public int PeopleMaxHeight;
 
-        public int Gain;
+        public int Gain = 1;
 
         public string Actions;
 
@@ -419,9 +419,7 @@ namespace ctr_ui
                 Reset = checkBox_btn_reset.Checked;
                 Mode = _thresholder1.Mode;
 
-                // Raised without a null check, so a handler must be attached before the dialog is
-                // shown.
-                EvtAlgoChanged(this, EventArgs.Empty);
+                EvtAlgoChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -507,8 +505,7 @@ namespace ctr_ui
             // Must lie in 0..100, or the TrackBar throws ArgumentOutOfRangeException.
             trackBar_threshold.Value = PeopleMaxHeight;
 
-            // MaxPeople must be 1..10000 and Gain must be 1..5 before Load runs. Their default of
-            // 0 makes these setters throw.
+            // MaxPeople must be 1..10000 and Gain must be 1..5 before Load runs. Both default to 1.
             numMaxPeople.Value = MaxPeople;
             chkOverlay.Checked = Overlay;
 

@@ -60,6 +60,8 @@ namespace ctr_ui
             {
                 components.Dispose();
             }
+            if (disposing && _lastFrame != null)
+                _lastFrame.Dispose();
             base.Dispose(disposing);
         }
 
@@ -143,7 +145,7 @@ namespace ctr_ui
         /// <summary>
         /// Gets or sets the color of the selection area
         /// </summary>
-        [DefaultValue(typeof(Color), "0,0,0")]
+        [DefaultValue(typeof(Color), "WhiteSmoke")]
         public Color Color
         {
             get { return _color; }
@@ -435,6 +437,8 @@ namespace ctr_ui
             fileBrush.Dispose();
             myPen.Dispose();
             drawPen.Dispose();
+            redPen.Dispose();
+            drawFont.Dispose();
 
             System.Threading.Monitor.Exit(this);
             base.OnPaint(pe);
