@@ -338,7 +338,7 @@ namespace Plugins
                 {
                     unsafe
                     {
-                        fixed (int* p = &_ctr.m_fence.fence_pix.FixedElementField)
+                        fixed (int* p = _ctr.m_fence.fence_pix)
                         {
                             // x = fence_pix[i] 
                             p1x_scaled = (int)(p[i] * frame.Width / 352f);

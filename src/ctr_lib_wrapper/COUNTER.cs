@@ -1,5 +1,4 @@
 using System.Drawing.Imaging;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Drawing;
 
@@ -32,20 +31,10 @@ namespace ctr_lib_wrapper
         }
 
         // struct used in by getFencePixVect_  see dll for more informations
-        public struct CTR_FENCE
+        public unsafe struct CTR_FENCE
         {
 
-            /// <summary>
-            /// 8000 bytes hold 2000 ints, which is why NB_PIX_MAX is 2000. The two sizes must
-            /// change together.
-            /// </summary>
-            [StructLayout(LayoutKind.Sequential, Size = 8000)]
-            [UnsafeValueType]
-            public struct output
-            {
-                public int FixedElementField;
-            }
-            public output fence_pix;
+            public fixed int fence_pix[NB_PIX_MAX];
             public uint nb_pix;
         }
 
@@ -105,20 +94,13 @@ namespace ctr_lib_wrapper
             // reported.
             if (m_iNumSession <= 0) return true;  // not defined to need to close it 
 
-            bool res = CTR_Close(m_iNumSession);
-
-            return res;
+            return CTR_Close(m_iNumSession);
 
         }
 
         public int CTR_getProcessResults_(int numSession, int barrier_id, int way)
         {
-            int ret = 0;
-
-            ret = CTR_getProcessResults(numSession, barrier_id, way);
-
-
-            return ret;
+            return CTR_getProcessResults(numSession, barrier_id, way);
         }
 
         unsafe public bool CTR_SetLicence_(int numSession, int type, string ac, string lk , ref bool bIsLicenseSet)
@@ -161,16 +143,10 @@ namespace ctr_lib_wrapper
 
         unsafe public int CTR_getFencePixVect_(int numSession, ref CTR_FENCE opts)    // p might change after the call...
         {
-
-            int ret_size = -1;
-
             fixed (CTR_FENCE* ptop = &opts)
             {
-
-                ret_size = CTR_getFencePixVect(numSession, ptop);
+                return CTR_getFencePixVect(numSession, ptop);
             }
-
-            return ret_size;
         }
 
         // main reusable wrapper called by CNTR plugin: each frames calls this function to get the number of people incoming...
