@@ -30,7 +30,7 @@ namespace Plugins
         private COUNTER _ctr;
 
         //ctr configuration Form wrapper
-        private ConfigureCounter _da;
+        private ConfigureCounter _configureForm;
 
         // uc variables: modulable
         private int _numberPeopleWay1;
@@ -43,7 +43,7 @@ namespace Plugins
         public string Alert="";
 
         // arrow thrshold
-        private Thresholder _tres = new Thresholder();
+        private Thresholder _thresholder = new Thresholder();
 
         // internal variables
         private string _actions = "";
@@ -76,13 +76,13 @@ namespace Plugins
         public Main()
         {
             // setup form
-            if (_da == null)
+            if (_configureForm == null)
             {
-                _da = new ConfigureCounter();
+                _configureForm = new ConfigureCounter();
             }
             // Live form changes arrive through this handler. Fence and actions are not copied here
             // and only change through Configure or the Configuration setter.
-            _da.EvtAlgoChanged += _algoChanged;
+            _configureForm.EvtAlgoChanged += _algoChanged;
        
 
         }
@@ -91,13 +91,13 @@ namespace Plugins
         private void _algoChanged(object sender, EventArgs e)
         {
 
-            _overlay = _da.Overlay;
-            _maxPeople = _da.MaxPeople;
-            _gain = _da.Gain;
-            _color = _da.FColor;
-            _mode = _da.Mode;
-            _peopleMaxHeight = _da.PeopleMaxHeight;
-            _reset = _da.Reset;
+            _overlay = _configureForm.Overlay;
+            _maxPeople = _configureForm.MaxPeople;
+            _gain = _configureForm.Gain;
+            _color = _configureForm.FColor;
+            _mode = _configureForm.Mode;
+            _peopleMaxHeight = _configureForm.PeopleMaxHeight;
+            _reset = _configureForm.Reset;
             
         }
         #endregion
@@ -168,7 +168,7 @@ namespace Plugins
             {
                 if (_numberPeopleWay1 >= _maxPeople)
                 {
-                    Alert = "Number max of people (" + _maxPeople.ToString() + ")  is reached";
+                    Alert = "Number max of people (" + _maxPeople + ")  is reached";
                 }
             } 
 
@@ -176,7 +176,7 @@ namespace Plugins
             {
                 if (_numberPeopleWay2 >= _maxPeople)
                 {
-                    Alert = "Number max of people (" + _maxPeople.ToString() + ")  is reached";
+                    Alert = "Number max of people (" + _maxPeople + ")  is reached";
                 }
             }
             else if (_mode == "way1-way2")
@@ -186,14 +186,14 @@ namespace Plugins
                 // modes.
                 if ((_numberPeopleWay1 - _numberPeopleWay2) >= _maxPeople)
                 {
-                    Alert = "Number max of people (" + _maxPeople.ToString() + ") is reached";
+                    Alert = "Number max of people (" + _maxPeople + ") is reached";
                 }
             }
             else if (_mode == "way2-way1")
             {
                 if ((_numberPeopleWay2 - _numberPeopleWay1) >= _maxPeople)
                 {
-                    Alert = "Number max of people (" + _maxPeople.ToString() + ") is reached";
+                    Alert = "Number max of people (" + _maxPeople + ") is reached";
                 }
             }
 
@@ -202,10 +202,10 @@ namespace Plugins
             {
                 // Delay gates how often alerts go out. A blocked alert is cleared so it is not
                 // reported.
-                if (_da.Delay())
+                if (_configureForm.Delay())
                 {
                     // The alert gets its own copy, independent of the frame returned to the host.
-                    _da.SendAlert(Alert,"","", (Bitmap)frame.Clone());
+                    _configureForm.SendAlert(Alert,"","", (Bitmap)frame.Clone());
                     // Picked up by the next Count, which passes reset=1 to the library once and
                     // clears the flag.
                     _reset = true;
@@ -271,11 +271,6 @@ namespace Plugins
 
 
 
-            Point topLeftMesaureMessage = new Point(50, 40);
-            Point topLeftMesaure1Message = new Point(50, 70);
-            Point topLeftMesaure2Message = new Point(50, 100);
-
-
             Pen penGray = new Pen(Color.Gray);
             penGray.Width = 2;
 
@@ -299,9 +294,9 @@ namespace Plugins
 
             int p1x_scaled = 0;
             int p1y_scaled = 0;
-            int type_scaled = 0;
-            int way_scaled = 0;
-            int adv_scaled = 0;
+            int type = 0;
+            int way = 0;
+            int adv = 0;
 
 
 
@@ -312,9 +307,9 @@ namespace Plugins
             gr.SmoothingMode = SmoothingMode.AntiAlias;
 
             // when counter is in delay mode, we draw also a msg in the osd?
-            if (_da.GetDelay() > 0)
+            if (_configureForm.GetDelay() > 0)
             {
-                MessageOsd(frame, "Wait: " + _da.GetDelay() + "s", 0.05f, 0.1f, 0.03f, redTransparent, Color.Red);
+                MessageOsd(frame, "Wait: " + _configureForm.GetDelay() + "s", 0.05f, 0.1f, 0.03f, redTransparent, Color.Red);
                 fontq.Dispose();
                 brush.Dispose();
                 penGray.Dispose();
@@ -346,21 +341,21 @@ namespace Plugins
                             // example, x 176 on a 704-wide frame becomes 352.
                             p1y_scaled = (int)(p[i + 1] * frame.Height / 288f);
 
-                            type_scaled = p[i + 2];
-                            way_scaled = p[i + 3];
+                            type = p[i + 2];
+                            way = p[i + 3];
 
-                            adv_scaled = p[i + 4];
+                            adv = p[i + 4];
                         }
                         i += 4;   // because we read 5 values in this loop for each pix
 
 
-                        if (way_scaled != 1) continue;// the point is old....
-                        if (adv_scaled <= 2) continue;// the point is old....
+                        if (way != 1) continue;// the point is old....
+                        if (adv <= 2) continue;// the point is old....
 
                         int taille = 4;
                         // Only points with way 1 and a fifth value above 2 reach here. Type 1 is
                         // red, all others blue.
-                        if (type_scaled == 1)
+                        if (type == 1)
                         {
 
                             
@@ -393,7 +388,7 @@ namespace Plugins
                 if (_mode == "way1")
                 {
                     // arrow1
-                    _tres.set_arrow(ref arr1, ln, 0.15, 0.5, false);
+                    _thresholder.set_arrow(ref arr1, ln, 0.15, 0.5, false);
 
                     gr.FillPolygon(brush, new[] { arr1.segment1.p1, arr1.segment1.p2, arr1.segment2.p1 });
 
@@ -404,7 +399,7 @@ namespace Plugins
                 else if (_mode == "way2")
                 {
                     // arrow1
-                    _tres.set_arrow(ref arr2, ln, 0.15, 0.5, true);
+                    _thresholder.set_arrow(ref arr2, ln, 0.15, 0.5, true);
 
                     gr.FillPolygon(brush, new[] { arr2.segment1.p1, arr2.segment1.p2, arr2.segment2.p1 });
                     MessageOsd(frame, "WAY 2: " + (_numberPeopleWay2) + " / " + _maxPeople, 0.05f, 0.1f, 0.03f, grayTransparent, color);
@@ -414,14 +409,14 @@ namespace Plugins
                 {
                     
                     // arrow1
-                    _tres.set_arrow(ref arr1, ln, 0.15, 0.2, false);
+                    _thresholder.set_arrow(ref arr1, ln, 0.15, 0.2, false);
 
-                    _tres.draw_arrow(gr, arr1, brush, penWhite, fontq, "1");
+                    _thresholder.draw_arrow(gr, arr1, brush, penWhite, fontq, "1");
 
 
                     // arrow2
-                    _tres.set_arrow(ref arr2, ln, 0.15, 0.8, true);
-                    _tres.draw_arrow(gr, arr2, brush, penWhite, fontq, "2");
+                    _thresholder.set_arrow(ref arr2, ln, 0.15, 0.8, true);
+                    _thresholder.draw_arrow(gr, arr2, brush, penWhite, fontq, "2");
 
 
                     MessageOsd(frame, "WAY 1: " + (_numberPeopleWay1) , 0.05f, 0.1f, 0.03f, grayTransparent, color);
@@ -438,13 +433,13 @@ namespace Plugins
                 else if (_mode == "way2-way1")
                 {
                     // arrow1
-                    _tres.set_arrow(ref arr1, ln, 0.1, 0.2, false);
-                    _tres.draw_arrow(gr, arr1, brush, penWhite, fontq, "1");
+                    _thresholder.set_arrow(ref arr1, ln, 0.1, 0.2, false);
+                    _thresholder.draw_arrow(gr, arr1, brush, penWhite, fontq, "1");
 
 
                     // arrow2
-                    _tres.set_arrow(ref arr2, ln, 0.1, 0.8, true);
-                    _tres.draw_arrow(gr, arr2, brush, penWhite, fontq, "2");
+                    _thresholder.set_arrow(ref arr2, ln, 0.1, 0.8, true);
+                    _thresholder.draw_arrow(gr, arr2, brush, penWhite, fontq, "2");
 
 
                     MessageOsd(frame, "WAY 1: " + (_numberPeopleWay1) , 0.05f, 0.1f, 0.03f, grayTransparent, color);
@@ -477,14 +472,14 @@ namespace Plugins
 
             // _fence is "x1,y1,x2,y2" in percent of the frame and needs four numbers.
             // "5,5,50,50" on a 704x576 frame gives (35,28)-(352,288).
-            string[] F1 = _fence.Split(',');
+            string[] fenceParts = _fence.Split(',');
             // scales UI coords (%) to image coords (360, 288)
             double wRatio = frame.Width / 100.0;
             double hRatio = frame.Height / 100.0;
 
             // line
-            fence.p1 = new Point((int)(wRatio * Convert.ToDouble(F1[0])), (int)(hRatio * Convert.ToDouble(F1[1])));
-            fence.p2 = new Point((int)(wRatio * Convert.ToDouble(F1[2])), (int)(hRatio * Convert.ToDouble(F1[3])));
+            fence.p1 = new Point((int)(wRatio * Convert.ToDouble(fenceParts[0])), (int)(hRatio * Convert.ToDouble(fenceParts[1])));
+            fence.p2 = new Point((int)(wRatio * Convert.ToDouble(fenceParts[2])), (int)(hRatio * Convert.ToDouble(fenceParts[3])));
         }
 
         public void Count(object frame)
@@ -531,17 +526,17 @@ namespace Plugins
                     ctrOptions.maxPeople = _maxPeople;
                     ctrOptions.peopleMaxHeight = _peopleMaxHeight;
                     ctrOptions.gain = _gain;
-                    ctrOptions.config = Convert.ToInt32(_da.IsConfiguring());
+                    ctrOptions.config = Convert.ToInt32(_configureForm.IsConfiguring());
 
                    // The return value is ignored. On failure, the counters keep their previous
                    // values.
                    _ctr.ExtractNumberPeople((Bitmap)frame,  ctrOptions, ref _numberPeopleWay1, ref _numberPeopleWay2);
 
 
-                    if (_da != null)
+                    if (_configureForm != null)
                     {
                         // The form receives the copy upright, the wrapper having undone its flip.
-                        _da.UpdateFrame((Bitmap)frame);
+                        _configureForm.UpdateFrame((Bitmap)frame);
 
 
                     }
@@ -599,29 +594,29 @@ namespace Plugins
                     _mode = "way1";
                     _fence = "5,5,50,50";
                     _peopleMaxHeight = 25;
-                    _color = Color.FromName("WhiteSmoke").ToArgb().ToString();
+                    _color = Color.WhiteSmoke.ToArgb().ToString();
                     _reset = false;
 
                 }
 
                 // update the form...
-                if (_da != null)
+                if (_configureForm != null)
                 {
                     // send back the readonly config to form data
 
-                    _da.Overlay = _overlay;
-                    _da.MaxPeople = _maxPeople;
-                    _da.Gain = _gain;
-                    _da.Mode = _mode;
-                    _da.PeopleMaxHeight = _peopleMaxHeight;
-                    _da.Reset = _reset;
-                    _da.Fence = _fence;
-                    _da.FColor = _color;
-                    _da.SetActions(_actions);
+                    _configureForm.Overlay = _overlay;
+                    _configureForm.MaxPeople = _maxPeople;
+                    _configureForm.Gain = _gain;
+                    _configureForm.Mode = _mode;
+                    _configureForm.PeopleMaxHeight = _peopleMaxHeight;
+                    _configureForm.Reset = _reset;
+                    _configureForm.Fence = _fence;
+                    _configureForm.FColor = _color;
+                    _configureForm.SetActions(_actions);
 
                     // Each configuration load restarts the start delay (_startDelay, 5), during
                     // which Draw shows only the countdown.
-                    _da.InitDelay(_startDelay);
+                    _configureForm.InitDelay(_startDelay);
                 }
 
 
@@ -637,18 +632,18 @@ namespace Plugins
         public string Configure()
         {
             // show the form (before showing, set all variables to be able to see user name, both, ...) 
-            if (_da != null)
+            if (_configureForm != null)
             {
                 // send back the readonly config to form data
 
-                _da.Overlay = _overlay;
-                _da.MaxPeople = _maxPeople;
-                _da.Gain = _gain;
-                _da.Mode = _mode;
-                _da.PeopleMaxHeight = _peopleMaxHeight;
-                _da.Reset = _reset;
-                _da.Fence = _fence;
-                _da.FColor = _color;
+                _configureForm.Overlay = _overlay;
+                _configureForm.MaxPeople = _maxPeople;
+                _configureForm.Gain = _gain;
+                _configureForm.Mode = _mode;
+                _configureForm.PeopleMaxHeight = _peopleMaxHeight;
+                _configureForm.Reset = _reset;
+                _configureForm.Fence = _fence;
+                _configureForm.FColor = _color;
 
             }
 
@@ -657,17 +652,17 @@ namespace Plugins
 
             // Cancel leaves all settings unchanged. The serialized configuration is returned
             // either way.
-            if (_da.ShowDialog() == DialogResult.OK)
+            if (_configureForm.ShowDialog() == DialogResult.OK)
             {
-                _overlay = _da.Overlay;
-                _maxPeople = _da.MaxPeople;
-                _gain = _da.Gain;
-                _mode = _da.Mode;
-                _peopleMaxHeight = _da.PeopleMaxHeight;
-                _reset = _da.Reset;
-                _actions = _da.Actions;
-                _fence = _da.Fence;
-                _color = _da.FColor;
+                _overlay = _configureForm.Overlay;
+                _maxPeople = _configureForm.MaxPeople;
+                _gain = _configureForm.Gain;
+                _mode = _configureForm.Mode;
+                _peopleMaxHeight = _configureForm.PeopleMaxHeight;
+                _reset = _configureForm.Reset;
+                _actions = _configureForm.Actions;
+                _fence = _configureForm.Fence;
+                _color = _configureForm.FColor;
 
                
                 
