@@ -524,7 +524,7 @@ namespace ctr_ui
             Fence_color = _thresholder1.Color;
             Mode = _thresholder1.Mode;
             MaxPeople = Convert.ToInt32(numMaxPeople.Value);
-            PeopleMaxHeight = Convert.ToInt32(trackBar_threshold.Value);
+            PeopleMaxHeight = trackBar_threshold.Value;
             Reset = checkBox_btn_reset.Checked;
             Actions = _actions1.ActionsStr;
             Close();

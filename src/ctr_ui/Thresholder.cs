@@ -340,17 +340,12 @@ namespace ctr_ui
 
             Pen gray = new Pen(Color.Gray);
             gray.Width = 2;
-            // myPen is the same object as gray, so the dash applies to gray and disposing myPen
-            // disposes gray.
-            Pen myPen = gray;
-            myPen.DashStyle = DashStyle.Dash;
+            gray.DashStyle = DashStyle.Dash;
 
             Arrow arrow1 = new Arrow(), arrow2 = new Arrow();
 
-            Pen _colorPen = new Pen(_color);
-            _colorPen.Width = 2;
-            // drawPen is the same object as _colorPen, so disposing drawPen below releases it.
-            Pen drawPen = _colorPen;
+            Pen drawPen = new Pen(_color);
+            drawPen.Width = 2;
 
             SolidBrush fileBrush = new SolidBrush(_color);
 
@@ -362,9 +357,9 @@ namespace ctr_ui
             try {
 
                 // width and height with ratio applied
-                double dWidth = (Convert.ToDouble(this.Width) / Convert.ToDouble(100));
+                double dWidth = Width / 100.0;
                 // Pixels per percent. A 400 px wide panel gives 4.0, so X 25 maps to 100 px.
-                double dHeight = (Convert.ToDouble(this.Height) / Convert.ToDouble(100));
+                double dHeight = Height / 100.0;
 
                 // scale frame to fit panel
                 if (_lastFrame != null)
@@ -373,7 +368,7 @@ namespace ctr_ui
                 Point p1 = new Point(Convert.ToInt32(RectStart.X * dWidth), Convert.ToInt32(RectStart.Y * dHeight));
                 Point p2 = new Point(Convert.ToInt32(RectStop.X * dWidth), Convert.ToInt32(RectStop.Y * dHeight));
 
-                gr.DrawLine(myPen, p1, p2);
+                gr.DrawLine(gray, p1, p2);
 
                 // The tick and arrows appear only after the drag ends. During a drag only the
                 // dashed line shows.
@@ -386,7 +381,7 @@ namespace ctr_ui
                     // The fraction is counted from p2, so the red segment from p1 covers
                     // PeopleSize percent of the line. PeopleSize 20 on a 200 px line gives a 40 px
                     // tick at the p1 end.
-                    Point measureLine = get_position_on_fence(line, (Convert.ToDouble(100 - (PeopleSize))/Convert.ToDouble(100)));
+                    Point measureLine = get_position_on_fence(line, (100 - PeopleSize) / 100.0);
 
                     gr.DrawLine(redPen, line.p1, measureLine);
 
@@ -435,7 +430,7 @@ namespace ctr_ui
             }
 
             fileBrush.Dispose();
-            myPen.Dispose();
+            gray.Dispose();
             drawPen.Dispose();
             redPen.Dispose();
             drawFont.Dispose();
